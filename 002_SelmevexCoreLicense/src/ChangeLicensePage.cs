@@ -1,0 +1,29 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+
+namespace Selmevex.Core.License
+{
+    /// <summary>
+    /// Interaction logic for ChangeLicensePage.xaml
+    /// </summary>
+    public partial class ChangeLicensePage : BasePage
+    {
+        /// <summary>
+        /// Initializes a new instance of the ChangeLicensePage class.
+        /// </summary>
+        public ChangeLicensePage()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Refreshes command-bound buttons when the page is shown, so their enabled state matches
+        /// the current licence.
+        /// </summary>
+        private void NChangeLicensePage_Loaded(object sender, RoutedEventArgs e)
+        {
+            CommandManager.InvalidateRequerySuggested();
+        }
+    }
+}
