@@ -1,0 +1,1 @@
+namespace Placeholder { static class P { static void Main() { } } }
