@@ -1,1 +1,0 @@
-namespace Placeholder { static class P { static void Main() { } } }
