@@ -38,6 +38,7 @@ namespace Selmevex.BootStrapper.Pages
         {
             switch (commandId)
             {
+                case CommandId.Accept:
                 case CommandId.Help:
                 case CommandId.Back:
                 case CommandId.Cancel:

@@ -44,5 +44,10 @@ namespace Selmevex.BootStrapper.ViewModel
         /// Exit command-id.
         /// </summary>
         Exit,
+
+        /// <summary>
+        /// Next command-id.
+        /// </summary>
+        Next,
     }
 }

@@ -1,3 +1,4 @@
+using Selmevex.BootStrapper.Common;
 using Selmevex.BootStrapper.Debugging;
 using Selmevex.BootStrapper.Resources;
 using Selmevex.Core.License;
@@ -427,12 +428,12 @@ namespace Selmevex.BootStrapper.ViewModel
                     {
                         Configuration config = serverManager.GetApplicationHostConfiguration();
                         var section = config.GetSection("system.webServer/security/access", "Default Web Site/CoreService");
-                        // Only an sslFlags value of exactly 8 is treated as requiring HTTPS. Any
-                        // other value, including combined flags, keeps anonymous auth over HTTP.
+                        // HTTPS is required when the Ssl flag (8) is set, alone or combined with
+                        // others such as SslNegotiateCert (40).
                         // The cast throws if the site or application path is missing, and
                         // ExecutePlan reports that as a failure.
                         var sslFlagsEnum = (int)section["sslFlags"];
-                        var httpsIsRequired = sslFlagsEnum == 8;
+                        var httpsIsRequired = (sslFlagsEnum & 8) == 8;
                         this.SetEngineVariableValue("AnonymousAuth", httpsIsRequired ? "false" : "true");
                         this.SetEngineVariableValue("BasicAuth", httpsIsRequired ? "true" : "false");
                         this.SetEngineVariableValue("UseHttps", httpsIsRequired ? "true" : "false");
