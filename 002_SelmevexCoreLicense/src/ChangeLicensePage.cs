@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -24,6 +25,19 @@ namespace Selmevex.Core.License
         private void NChangeLicensePage_Loaded(object sender, RoutedEventArgs e)
         {
             CommandManager.InvalidateRequerySuggested();
+        }
+
+        /// <summary>
+        /// Deactivates the licence through the licensing service, then checks the licence again on
+        /// the landing page. A refusal shows in the status bar.
+        /// </summary>
+        private void DeactivateLicense(object sender, RoutedEventArgs e)
+        {
+            ExecuteInBackGround(new BackgroundTaskData
+            {
+                BackgroundTask = () => LicensingTasks.DeactivateLicense(MachineLicenseInfo),
+                UiSuccessTask = () => MainFrame.GoToPage(new Uri("/LandingPage.xaml", UriKind.Relative))
+            });
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Windows;
 using LicenseManager;
 using System.ServiceModel.Channels;
@@ -44,6 +45,25 @@ namespace Selmevex.Core.License
             // flag unchanged.
             Option.LicenseSettingsChanged = true;
             LicenseManager.B(machineLicenseInfo.ActivationCode);
+        }
+        /// <summary>
+        /// Asks the licensing service to deactivate the recorded activation code on this computer; on
+        /// success the licence file and the record are removed. A refusal (FaultException) propagates
+        /// and leaves both.
+        /// </summary>
+        public static void DeactivateLicense(MachineLicenseInfo machineLicenseInfo)
+        {
+            // The code to deactivate is the one recorded when it was activated.
+            machineLicenseInfo.ActivationCode = LicenseManager.A;
+            var lQuery = WcfServiceCallHelper.GetCustomerQueryRequest();
+
+            ICustomerActivationService lService = WcfServiceCallHelper.CreateServiceChannel<ICustomerActivationService>();
+
+            lService.DeactivateProduct(lQuery);
+            ((IClientChannel)lService).Close();
+            File.Delete(machineLicenseInfo.ProductFactory.LicenseFilePath);
+            LicenseManager.B(null);
+            Option.LicenseSettingsChanged = true;
         }
         public static void DetectHardware(MachineLicenseInfo machineLicenseInfo)
         {

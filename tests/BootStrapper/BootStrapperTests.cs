@@ -6,6 +6,8 @@ using BurnEngine;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using Selmevex.BootStrapper.Resources;
 using Selmevex.BootStrapper.ViewModel;
+using Selmevex.Core.License;
+using Selmevex.Core.License.Tests;
 using Xunit;
 
 namespace Selmevex.Tests.BootStrapper
@@ -154,21 +156,14 @@ namespace Selmevex.Tests.BootStrapper
         public void UninstallOffersDeactivationWhenTheProductsLicenceFileExists()
         {
             EngineViewModel lEngine = this.Start(Strings.FLSBundleName, LaunchAction.Uninstall, package: "CoreFloatingLicenseServerPackageIdx64");
-            string lFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Selmevex", "License", "FloatingLicenseServer");
-            bool lExisted = File.Exists(Path.Combine(lFolder, "selmevex.lic"));
-            Directory.CreateDirectory(lFolder);
-            File.AppendAllText(Path.Combine(lFolder, "selmevex.lic"), string.Empty);
-            try
+            MachineLicenseInfo lInfo = new MachineLicenseInfo();
+            lInfo.UpdateProductFactory(ApplicationMode.RlmLicenseServer);
+            LicenseTests.InLicenseFolder(lInfo.ProductFactory, () =>
             {
+                Assert.False(lEngine.NeedsToDeactivateLicense);
+                lInfo.ProductFactory.WriteManualLicenseFile("LICENSE selmevex");
                 Assert.True(lEngine.NeedsToDeactivateLicense);
-            }
-            finally
-            {
-                if (!lExisted)
-                {
-                    File.Delete(Path.Combine(lFolder, "selmevex.lic"));
-                }
-            }
+            });
         }
     }
 }

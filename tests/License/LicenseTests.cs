@@ -5,6 +5,9 @@ using System.ServiceModel;
 using System.Windows;
 using Xunit;
 
+// The tests of both parts share the licence folders and the service stand-in's port.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Selmevex.Core.License.Tests
 {
     /// <summary>
@@ -83,10 +86,7 @@ namespace Selmevex.Core.License.Tests
         {
             MachineLicenseInfo lInfo = new MachineLicenseInfo();
             lInfo.UpdateProductFactory(ApplicationMode.RlmLicenseServer);
-            string lFolder = lInfo.ProductFactory.LicenseFolderPath;
-            string[] lFolders = { lFolder, Path.GetDirectoryName(lFolder), Path.GetDirectoryName(Path.GetDirectoryName(lFolder)) };
-            bool[] lExisted = lFolders.Select(Directory.Exists).ToArray();
-            try
+            InLicenseFolder(lInfo.ProductFactory, () =>
             {
                 lInfo.ProductFactory.UpdateFloatingLicenseSerivcePortNumbers(5060, 5061);
                 MachineLicenseInfo lNext = new MachineLicenseInfo();
@@ -95,10 +95,57 @@ namespace Selmevex.Core.License.Tests
                 Assert.Equal(5060, lNext.FloatingLicensePort);
                 Assert.Equal(5061, lNext.FloatingLicenseSelmevexPort);
                 Assert.True(lNext.FoundLicenseSelmevexPortInLicenseFile);
+            });
+        }
+
+        [Fact]
+        public void DeactivationRefusedByTheServiceKeepsTheLicense()
+        {
+            Option.LicenseSettingsChanged = false;
+            ProductFactory lFactory = MachineLicenseInfo.Instance.ProductFactory;
+            InLicenseFolder(lFactory, () =>
+            {
+                lFactory.WriteManualLicenseFile("LICENSE selmevex");
+                LicenseManager.B("ABCDE-12345-ABCDE-12345");
+                using (LicensingService.Program.Open(new ChannelFactory<ICustomerActivationService>("*").Endpoint.Address.Uri))
+                {
+                    FaultException lFault = Assert.ThrowsAny<FaultException>(() => LicensingTasks.DeactivateLicense(MachineLicenseInfo.Instance));
+                    Assert.Contains("ABCDE-12345-ABCDE-12345", lFault.Message);
+                }
+                Assert.False(Option.LicenseSettingsChanged);
+                Assert.True(lFactory.DoesLicenseFileExist);
+                Assert.Equal("ABCDE-12345-ABCDE-12345", LicenseManager.A);
+            });
+        }
+
+        [Fact]
+        public void ManualLicenseFileIsFound()
+        {
+            ProductFactory lFactory = new MachineLicenseInfo().ProductFactory;
+            InLicenseFolder(lFactory, () =>
+            {
+                lFactory.WriteManualLicenseFile("LICENSE selmevex");
+                Assert.True(lFactory.DoesLicenseFileExist);
+            });
+        }
+
+        /// <summary>
+        /// Runs a test, then deletes the licence file, the activation code record and the licence
+        /// folders it created.
+        /// </summary>
+        internal static void InLicenseFolder(ProductFactory factory, Action test)
+        {
+            string lFolder = factory.LicenseFolderPath;
+            string[] lFolders = { lFolder, Path.GetDirectoryName(lFolder), Path.GetDirectoryName(Path.GetDirectoryName(lFolder)) };
+            bool[] lExisted = lFolders.Select(Directory.Exists).ToArray();
+            try
+            {
+                test();
             }
             finally
             {
-                File.Delete(lInfo.ProductFactory.LicenseFilePath);
+                File.Delete(factory.LicenseFilePath);
+                File.Delete(Path.Combine(lFolder, "activationcode.txt"));
                 for (int i = 0; i < lFolders.Length; i++)
                 {
                     if (!lExisted[i] && !Directory.EnumerateFileSystemEntries(lFolders[i]).Any())
