@@ -38,17 +38,19 @@ namespace BurnEngine
         private readonly BlockingCollection<Action> mMessages = new BlockingCollection<Action>();
         private readonly List<Tuple<BurnPackage, RequestState, ActionState>> mPlan = new List<Tuple<BurnPackage, RequestState, ActionState>>();
         private readonly Command mCommand;
+        private readonly Thread mEngineThread;
         private IBootstrapperApplication mBA;
         private LaunchAction mPlannedAction;
 
         /// <summary>
-        /// A bundle started with the given command; its packages are added to Packages.
+        /// A bundle started with the given command; its packages are added to Packages. The command
+        /// line is the bundle's own arguments, which the BA reads through Command.
         /// </summary>
-        public Burn(string bundleName, Version bundleVersion, LaunchAction action, Display display, ResumeType resume)
+        public Burn(string bundleName, Version bundleVersion, LaunchAction action, Display display, ResumeType resume, string commandLine = null)
         {
             // Burn fills the Command struct natively; its fields are private, so they are set here.
             object lCommand = new Command();
-            foreach (KeyValuePair<string, object> lField in new Dictionary<string, object> { { "action", action }, { "display", display }, { "resume", resume } })
+            foreach (KeyValuePair<string, object> lField in new Dictionary<string, object> { { "action", action }, { "display", display }, { "resume", resume }, { "wzCommandLine", commandLine } })
             {
                 typeof(Command).GetField(lField.Key, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(lCommand, lField.Value);
             }
@@ -58,7 +60,7 @@ namespace BurnEngine
             this.mVariables["WixBundleInstalled"] = 0L;
             this.Packages = new List<BurnPackage>();
             // Burn's engine thread: Detect, Plan, Apply and Quit are queued and run in order.
-            new Thread(() =>
+            this.mEngineThread = new Thread(() =>
             {
                 foreach (Action lMessage in this.mMessages.GetConsumingEnumerable())
                 {
@@ -72,7 +74,8 @@ namespace BurnEngine
                         this.Log(LogLevel.Error, "BA callback failed: " + lException);
                     }
                 }
-            }) { IsBackground = true, Name = "Burn" }.Start();
+            }) { IsBackground = true, Name = "Burn" };
+            this.mEngineThread.Start();
         }
 
         /// <summary>
@@ -103,6 +106,11 @@ namespace BurnEngine
         /// The exit code the BA quit with, or null while it runs.
         /// </summary>
         public int? ExitCode { get; private set; }
+
+        /// <summary>
+        /// When set, each logged line is written there too.
+        /// </summary>
+        public TextWriter LogWriter { get; set; }
 
         /// <summary>
         /// Loads the BA as Burn's managed host does: creates the type named by the assembly's
@@ -210,6 +218,10 @@ namespace BurnEngine
             lock (this.mLog)
             {
                 this.mLog.Add(level + ": " + wzMessage);
+                if (this.LogWriter != null)
+                {
+                    this.LogWriter.WriteLine(level + ": " + wzMessage);
+                }
             }
         }
 
@@ -304,6 +316,15 @@ namespace BurnEngine
                 this.ExitCode = dwExitCode;
                 this.mMessages.CompleteAdding();
             });
+        }
+
+        /// <summary>
+        /// Waits until the BA has quit and the engine thread has ended; returns the exit code.
+        /// </summary>
+        public int WaitForQuit()
+        {
+            this.mEngineThread.Join();
+            return this.ExitCode.Value;
         }
 
         /// <summary>
