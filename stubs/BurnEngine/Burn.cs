@@ -1,8 +1,8 @@
 // Stand-in for Burn, the native WiX v3 engine that hosts the BA; the real one lives only inside a
 // bundle's exe on Windows. It keeps the bundle's variables, formats [Variable] strings, keeps its log,
 // and answers Detect, Plan and Apply on its own engine thread by calling the BA back through
-// IBootstrapperApplication, as Burn does. The test lays out the bundle: its packages, a related
-// bundle, and how each package's download and install end.
+// IBootstrapperApplication, as Burn does. A test, or Program's arguments, lay out the bundle: its
+// packages, a related bundle, and how each package's download and install end.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
