@@ -215,12 +215,13 @@ namespace BurnEngine
         /// </summary>
         public void Log(LogLevel level, string wzMessage)
         {
+            string lLine = level + ": " + wzMessage;
             lock (this.mLog)
             {
-                this.mLog.Add(level + ": " + wzMessage);
+                this.mLog.Add(lLine);
                 if (this.LogWriter != null)
                 {
-                    this.LogWriter.WriteLine(level + ": " + wzMessage);
+                    this.LogWriter.WriteLine(lLine);
                 }
             }
         }

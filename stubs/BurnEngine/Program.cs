@@ -42,9 +42,10 @@ namespace BurnEngine
             Burn lBurn = new Burn(args[1], new Version(args[2]), (LaunchAction)Enum.Parse(typeof(LaunchAction), args[3], true),
                 lPassive ? Display.Passive : Display.Full, ResumeType.None, lCommandLine) { LogWriter = Console.Out };
             lBurn.Packages.AddRange(lPackages);
-            ExeConfigurationFileMap lConfigFile = new ExeConfigurationFileMap { ExeConfigFilename = Path.Combine(Path.GetFullPath(args[0]), "BootstrapperCore.config") };
+            string lFolder = Path.GetFullPath(args[0]);
+            ExeConfigurationFileMap lConfigFile = new ExeConfigurationFileMap { ExeConfigFilename = Path.Combine(lFolder, "BootstrapperCore.config") };
             HostSection lHost = (HostSection)ConfigurationManager.OpenMappedExeConfiguration(lConfigFile, ConfigurationUserLevel.None).GetSection("wix.bootstrapper/host");
-            IBootstrapperApplication lBA = lBurn.Load(Assembly.LoadFrom(Path.Combine(Path.GetFullPath(args[0]), lHost.AssemblyName + ".dll")));
+            IBootstrapperApplication lBA = lBurn.Load(Assembly.LoadFrom(Path.Combine(lFolder, lHost.AssemblyName + ".dll")));
             lBA.OnStartup();
             return lBurn.WaitForQuit();
         }
