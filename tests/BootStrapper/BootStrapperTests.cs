@@ -94,6 +94,30 @@ namespace Selmevex.Tests.BootStrapper
             Assert.Equal(accepted ? "ABC-123" : null, lEngine.CommandLineLicenseCode);
         }
 
+        // Exit after a passive server install starts the configuration tool with the database
+        // options; here the tool is a script that writes down each argument it gets.
+        [Fact]
+        public void PassiveServerInstallPassesEachDatabaseOptionToTheConfigurationTool()
+        {
+            EngineViewModel lEngine = this.Start(Strings.ServerBundleName, LaunchAction.Install, Display.Passive, package: "CoreServerPackageIdx64");
+            lEngine.CommandLineArgs = new[] { "dbserver=localhost", "dbname=Selmevex Db", "appdbuser=app", "appdbpassword=app pass", "admindbuser=sa", "admindbpassword=secret" };
+            Assert.True(lEngine.Product.ParseCommandLineArgs());
+            lEngine.RootInstallFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            string lArguments = Path.Combine(lEngine.RootInstallFolder, "arguments");
+            string lTool = Path.Combine(Directory.CreateDirectory(Path.Combine(lEngine.RootInstallFolder, "CadTransformerWebInterface", "bin")).FullName, "ACSConfig.exe");
+            File.WriteAllText(lTool, "#!/bin/sh\nprintf '%s\\n' \"$@\" > '" + lArguments + "'\n");
+            System.Diagnostics.Process.Start("chmod", "+x \"" + lTool + "\"").WaitForExit();
+            lEngine.ExecuteCommand(CommandId.Install);
+            WaitFor(lEngine, PageEnum.InstallUninstallSuccess);
+            lEngine.HandleApplicationLaunchOnExit();
+            for (int i = 0; i < 100 && !File.Exists(lArguments); i++)
+            {
+                Thread.Sleep(50);
+            }
+            Assert.Equal(new[] { "-dbserver", "localhost", "-dbname", "Selmevex Db", "-appuser", "app", "-apppassword", "app pass", "-updatedb", "-adminuser", "sa", "-adminpassword", "secret" },
+                File.ReadAllLines(lArguments));
+        }
+
         [Fact]
         public void FailedDownloadsAreRetriedThreeTimesThenGivenUp()
         {

@@ -1162,9 +1162,8 @@ namespace Selmevex.BootStrapper.ViewModel
                     {
                         dbCommandLine += " -updatedb -adminuser \"" + EscapeArgument(this.AdminUser) + "\" -adminpassword \"" + EscapeArgument(this.AdminPassword) + "\"";
                     }
-                    // The whole database argument string is wrapped in one extra pair of quotes,
-                    // so the tool receives it as a single argument.
-                    proc.Arguments = "-dbserver \"" + EscapeArgument(this.DbServer) + "\" -dbname \"" + EscapeArgument(this.DbName) + "\" \"" + dbCommandLine + "\"";
+                    // Each option and each quoted value reaches the tool as an argument of its own.
+                    proc.Arguments = "-dbserver \"" + EscapeArgument(this.DbServer) + "\" -dbname \"" + EscapeArgument(this.DbName) + "\" " + dbCommandLine;
                     // This call blocks the calling thread for 60 seconds before the tool starts.
                     System.Threading.Thread.Sleep(60000); //To account for server start and reset
                 }
