@@ -146,7 +146,7 @@ namespace Selmevex.BootStrapper.Debugging
         }
         private void SystemShutdown(object sender, SystemShutdownEventArgs e)
         {
-            LogMessage($"SystemShutdown Reasons={e.Reasons} Status={e.Result}");
+            LogMessage($"SystemShutdown Reasons={e.Reasons} Result={e.Result}");
         }
         private void Startup(object sender, StartupEventArgs e)
         {

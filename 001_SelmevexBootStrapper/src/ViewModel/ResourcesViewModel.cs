@@ -27,7 +27,10 @@ namespace Selmevex.BootStrapper.ViewModel
                 var range = new TextRange(doc.ContentStart, doc.ContentEnd);
                 // Loading into a range spanning the empty document replaces its whole content with
                 // the RTF.
-                range.Load(licenseStream, DataFormats.Rtf);
+                using (licenseStream)
+                {
+                    range.Load(licenseStream, DataFormats.Rtf);
+                }
                 return doc;
             }
         }

@@ -16,6 +16,7 @@ namespace Selmevex.Core.Framework.Utility
             
             if (fileExtKey != null)
             {
+                fileExtKey.Dispose();
                 // With a document path as FileName, Start opens it through the program associated
                 // with its file type.
                 Process process = new Process {EnableRaisingEvents = false};
