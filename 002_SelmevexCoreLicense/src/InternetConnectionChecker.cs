@@ -59,10 +59,12 @@ namespace Selmevex.Core.License
                 Results.Add("Attempting connection to \n"+uri);
 
                 var request = WebRequest.Create(uri) as HttpWebRequest;
-                var response = request.GetResponse();
-
-                StreamReader lReader = new StreamReader(response.GetResponseStream());
-                String lResponseContent = lReader.ReadToEnd();
+                String lResponseContent;
+                using (var response = request.GetResponse())
+                using (StreamReader lReader = new StreamReader(response.GetResponseStream()))
+                {
+                    lResponseContent = lReader.ReadToEnd();
+                }
                 Results.Add("Connection was successful");
                 // Content is only validated when expected text is given; it is a plain substring
                 // match.
