@@ -94,8 +94,8 @@ namespace Selmevex.Tests.BootStrapper
             Assert.Equal(accepted ? "ABC-123" : null, lEngine.CommandLineLicenseCode);
         }
 
-        // Exit after a passive server install starts the configuration tool with the database
-        // options; here the tool is a script that writes down each argument it gets.
+        // Exit after a passive server install waits a minute, then starts the configuration tool
+        // with the database options; here the tool is a script that writes down each argument.
         [Fact]
         public void PassiveServerInstallPassesEachDatabaseOptionToTheConfigurationTool()
         {
@@ -105,7 +105,7 @@ namespace Selmevex.Tests.BootStrapper
             lEngine.RootInstallFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
             string lArguments = Path.Combine(lEngine.RootInstallFolder, "arguments");
             string lTool = Path.Combine(Directory.CreateDirectory(Path.Combine(lEngine.RootInstallFolder, "CadTransformerWebInterface", "bin")).FullName, "ACSConfig.exe");
-            File.WriteAllText(lTool, "#!/bin/sh\nprintf '%s\\n' \"$@\" > '" + lArguments + "'\n");
+            File.WriteAllText(lTool, "#!/bin/sh\nprintf '%s\\n' \"$@\" > '" + lArguments + ".part' && mv '" + lArguments + ".part' '" + lArguments + "'\n");
             System.Diagnostics.Process.Start("chmod", "+x \"" + lTool + "\"").WaitForExit();
             lEngine.ExecuteCommand(CommandId.Install);
             WaitFor(lEngine, PageEnum.InstallUninstallSuccess);
