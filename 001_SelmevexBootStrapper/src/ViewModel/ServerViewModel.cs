@@ -46,18 +46,18 @@ namespace Selmevex.BootStrapper.ViewModel
         {
             // Each scan runs before any validation, so view-model values are assigned even when
             // the method later returns false.
-            bool groupAExists = this.ScanForSingleArgument("daemonuser", argValue =>
+            bool daemonUserExists = this.ScanForSingleArgument("daemonuser", argValue =>
             {
                 this.EngineViewModel.SelmevexCoreDaemonUser = argValue;
                 this.EngineViewModel.SetCoreDaemonUser = true;
             });
 
-            bool groupA2Exists = this.ScanForSingleArgument("daemonpassword", argValue =>
+            bool daemonPasswordExists = this.ScanForSingleArgument("daemonpassword", argValue =>
             {
                 this.EngineViewModel.SelmevexCoreDaemonUserPassword = argValue;
             });
 
-            bool groupBExists = this.ScanForSingleArgument("mbeworksuser", argValue =>
+            bool mbeWorksUserExists = this.ScanForSingleArgument("mbeworksuser", argValue =>
             {
                 this.EngineViewModel.SldworksUserName = argValue;
             });
@@ -75,28 +75,28 @@ namespace Selmevex.BootStrapper.ViewModel
             // A bare flag with no value; only its presence matters.
             this.EngineViewModel.UseWindowsAuth = this.ScanForSingleArgument("/usewindowsauthentication", null);
 
-            bool groupEExists = this.ScanForSingleArgument("appdbuser", argValue =>
+            bool appDbUserExists = this.ScanForSingleArgument("appdbuser", argValue =>
             {
                 this.EngineViewModel.AppUser = argValue;
             });
 
-            bool groupE2Exists = this.ScanForSingleArgument("appdbpassword", argValue =>
+            bool appDbPasswordExists = this.ScanForSingleArgument("appdbpassword", argValue =>
             {
                 this.EngineViewModel.AppPassword = argValue;
             });
 
-            bool groupFExists = this.ScanForSingleArgument("admindbuser", argValue =>
+            bool adminDbUserExists = this.ScanForSingleArgument("admindbuser", argValue =>
             {
                 this.EngineViewModel.AdminUser = argValue;
             });
 
-            bool groupF2Exists = this.ScanForSingleArgument("admindbpassword", argValue =>
+            bool adminDbPasswordExists = this.ScanForSingleArgument("admindbpassword", argValue =>
             {
                 this.EngineViewModel.AdminPassword = argValue;
             });
 
             // A daemon user and an MBEWorks user cannot both be given.
-            if (groupAExists && groupBExists)
+            if (daemonUserExists && mbeWorksUserExists)
             {
                 // Cannot supply both daemon and mbeworks user.
                 return false;
@@ -104,19 +104,19 @@ namespace Selmevex.BootStrapper.ViewModel
 
             // Credential pairs are all-or-nothing: a user without its password, or the reverse,
             // rejects the command line.
-            if (groupAExists != groupA2Exists)
+            if (daemonUserExists != daemonPasswordExists)
             {
                 // Must supply the daemon username and password at the same time.
                 return false;
             }
 
-            if (groupEExists != groupE2Exists)
+            if (appDbUserExists != appDbPasswordExists)
             {
                 // Must supply the app database username and password at the same time.
                 return false;
             }
 
-            if (groupFExists != groupF2Exists)
+            if (adminDbUserExists != adminDbPasswordExists)
             {
                 // Must supply the admin database username and password at the same time.
                 return false;
