@@ -92,7 +92,7 @@ namespace Selmevex.Core.License
                         productFactory.LicenseFolderPath, RLMHelper.LogPath, RLMHelper.ServiceName, WebSitePortNumber);
 
                     // Update the FLS ports before the service launches. 
-                    productFactory.UpdateFloatingLicenseSerivcePortNumbers(FlsRLMPortNumber, FlsSelmevexPortNumber);
+                    productFactory.UpdateFloatingLicenseServicePortNumbers(FlsRLMPortNumber, FlsSelmevexPortNumber);
 
                     // Must run before Start below, because the service is only registered once
                     // this installer process exits.

@@ -136,7 +136,7 @@ namespace Selmevex.Core.License
         /// <summary>
         /// Sets the RLM port and the vendor (selmevex) port in the floating licence server's licence file.
         /// </summary>
-        public void UpdateFloatingLicenseSerivcePortNumbers(int rlmPort, int selmevexPort)
+        public void UpdateFloatingLicenseServicePortNumbers(int rlmPort, int selmevexPort)
         {
             WriteHostAndIsvLines(mMachineLicenseInfo.FloatingLicenseHost ?? Environment.MachineName, rlmPort, selmevexPort);
         }

@@ -88,7 +88,7 @@ namespace Selmevex.Core.License.Tests
             lInfo.UpdateProductFactory(ApplicationMode.RlmLicenseServer);
             InLicenseFolder(lInfo.ProductFactory, () =>
             {
-                lInfo.ProductFactory.UpdateFloatingLicenseSerivcePortNumbers(5060, 5061);
+                lInfo.ProductFactory.UpdateFloatingLicenseServicePortNumbers(5060, 5061);
                 MachineLicenseInfo lNext = new MachineLicenseInfo();
                 lNext.UpdateProductFactory(ApplicationMode.RlmLicenseServer);
                 Assert.Equal(Environment.MachineName, lNext.FloatingLicenseHost);
