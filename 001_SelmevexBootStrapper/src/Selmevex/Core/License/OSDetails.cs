@@ -24,24 +24,24 @@ namespace Selmevex.Core.License
             // structure layout to fill. Measuring the full struct, including the 128-character
             // string and the trailing extended fields, asks for the extended layout, which carries
             // the service pack, suite and product type.
-            OSVERSIONINFO oSversioninfo =
-                new OSVERSIONINFO
+            OSVERSIONINFOEX osVersionInfo =
+                new OSVERSIONINFOEX
                     {
                         dwOSVersionInfoSize =
-                            (uint)Marshal.SizeOf(typeof(OSVERSIONINFO))
+                            (uint)Marshal.SizeOf(typeof(OSVERSIONINFOEX))
                     };
             // The result is read straight from the struct afterwards, so a failed call yields the
             // zeroed defaults rather than an exception.
-            GetVersionEx(ref oSversioninfo);
+            GetVersionEx(ref osVersionInfo);
             // Only the major service pack number is kept; the minor number and the text in
             // szCSDVersion are discarded.
-            detailedInfo.ServicePackNumber = (int)oSversioninfo.wServicePackMajor;
+            detailedInfo.ServicePackNumber = osVersionInfo.wServicePackMajor;
             // The native byte maps directly onto OSProductType's byte values 1 to 3. Any other
             // value is kept as an unnamed enum value.
-            detailedInfo.OSProductType = (OSProductType)oSversioninfo.wProductType;
+            detailedInfo.OSProductType = (OSProductType)osVersionInfo.wProductType;
             // The suite mask can hold several bits at once, which is why OSSuite is a flags enum.
             // For example, 16 | 256 gives Terminal | SingleUserRts.
-            detailedInfo.OSSuite = (OSSuite)oSversioninfo.wSuiteMask;
+            detailedInfo.OSSuite = (OSSuite)osVersionInfo.wSuiteMask;
             return detailedInfo;
         }
         #endregion
@@ -54,7 +54,7 @@ namespace Selmevex.Core.License
         /// dwOSVersionInfoSize.
         /// </summary>
         [DllImport("kernel32", EntryPoint = "GetVersionEx")]
-        private static extern bool GetVersionEx(ref OSVERSIONINFO osvi);
+        private static extern bool GetVersionEx(ref OSVERSIONINFOEX osvi);
         #endregion
 
         #region Structs
@@ -84,9 +84,9 @@ namespace Selmevex.Core.License
         }
 
         /// <summary>
-        /// OSVERSIONINFO Structure.
+        /// OSVERSIONINFOEX Structure.
         /// </summary>
-        private struct OSVERSIONINFO
+        private struct OSVERSIONINFOEX
         {
             #region Fields
 
