@@ -39,7 +39,7 @@ namespace Selmevex.Core.License
             // Runs before base.OnStartup so the factory is already chosen when the main window and
             // its pages read it.
             GuessApplicationMode();
-            ArgumentParser lParser = new ArgumentParser(e.Args); //sets global options so no need hold onto a reference to this parser
+            new ArgumentParser(e.Args); //sets global options so no need hold onto a reference to this parser
             base.OnStartup(e);
         }
         protected override void OnExit(ExitEventArgs e)
@@ -56,7 +56,7 @@ namespace Selmevex.Core.License
                     lSignalEvent.Set();
                 }
             }
-            catch (Exception lExc)
+            catch (Exception)
             {
                 //Insure that faults in signalling dont propagate up
             }

@@ -58,7 +58,7 @@ namespace Selmevex.Core.License
             {
                 Results.Add("Attempting connection to \n"+uri);
 
-                var request = WebRequest.Create(uri) as HttpWebRequest;
+                var request = WebRequest.Create(uri);
                 String lResponseContent;
                 using (var response = request.GetResponse())
                 using (StreamReader lReader = new StreamReader(response.GetResponseStream()))

@@ -57,7 +57,7 @@ namespace Selmevex.Core.License
                                 Selmevex.Core.License.LicenseManager.B,
                                 Selmevex.Core.License.LicenseManager.E);
 
-                            }); ;
+                            });
                         }
                         
                     }

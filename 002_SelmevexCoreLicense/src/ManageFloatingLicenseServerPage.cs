@@ -221,7 +221,7 @@ namespace Selmevex.Core.License
         {
             get
             {
-                return IsServiceAlreadyRunning ? true : false;
+                return IsServiceAlreadyRunning;
             }
         }
 

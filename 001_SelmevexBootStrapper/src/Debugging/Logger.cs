@@ -142,7 +142,7 @@ namespace Selmevex.BootStrapper.Debugging
         }
         private void UnregisterBegin(object sender, UnregisterBeginEventArgs e)
         {
-            LogMessage($"UnregisterBegin");
+            LogMessage("UnregisterBegin");
         }
         private void SystemShutdown(object sender, SystemShutdownEventArgs e)
         {
@@ -150,7 +150,7 @@ namespace Selmevex.BootStrapper.Debugging
         }
         private void Startup(object sender, StartupEventArgs e)
         {
-            LogMessage($"Startup");
+            LogMessage("Startup");
         }
         private void Shutdown(object sender, ShutdownEventArgs e)
         {

@@ -56,7 +56,7 @@ namespace Selmevex.BootStrapper.ViewModel
             this.LegacyInstalledProductCode = Guid.Empty;
             this.Bootstrapper = bootstrapper;
             this.Bootstrapper.PlanComplete += this.PlanComplete;
-            this.Bootstrapper.PlanPackageBegin += Bootstrapper_PlanPackageBegin; ;
+            this.Bootstrapper.PlanPackageBegin += Bootstrapper_PlanPackageBegin;
             this.Bootstrapper.Error += this.Error;
             this.Bootstrapper.ApplyBegin += this.Bootstrapper_ApplyBegin;
             this.Bootstrapper.ApplyComplete += this.Bootstrapper_ApplyComplete;
