@@ -6,12 +6,12 @@ using System.Windows.Threading;
 namespace Selmevex.Core.License
 {
     /// <summary>
-    /// 表单_已激活信息
+    /// Interaction logic for ActiveLicensePage.xaml
     /// </summary>
     public partial class ActiveLicensePage : BasePage
     {
         /// <summary>
-        /// ActiveLicensePage类构造函数
+        /// Initializes a new instance of the ActiveLicensePage class.
         /// </summary>
         public ActiveLicensePage()
         {
@@ -21,7 +21,7 @@ namespace Selmevex.Core.License
 
         protected override void OnInitialized(EventArgs e)
         {
-            if (Option.AutoQuit) // 用于自动关闭
+            if (Option.AutoQuit) // Closes the application by itself
             {
                 // The timer is created on this page's Dispatcher, so the shutdown runs on the UI
                 // thread about one second after initialization, once the page has had a chance to
@@ -40,16 +40,16 @@ namespace Selmevex.Core.License
       
 
 
-        #region==============【界面事件方法】====================
+        #region UI event handlers
 
         /// <summary>
-        /// 【事件】表单已加载
+        /// The page has loaded.
         /// </summary>
         private void NActiveLicensePage_Loaded(object sender, RoutedEventArgs e)
         {
             // Forces WPF to re-query CanExecute so command-bound buttons reflect state right after
             // loading.
-            CommandManager.InvalidateRequerySuggested(); // 刷新 CanExecute
+            CommandManager.InvalidateRequerySuggested();
         }
 
         #endregion
