@@ -432,8 +432,8 @@ namespace Selmevex.BootStrapper.ViewModel
                         // others such as SslNegotiateCert (40).
                         // The cast throws if the site or application path is missing, and
                         // ExecutePlan reports that as a failure.
-                        var sslFlagsEnum = (int)section["sslFlags"];
-                        var httpsIsRequired = (sslFlagsEnum & 8) == 8;
+                        var sslFlags = (int)section["sslFlags"];
+                        var httpsIsRequired = (sslFlags & 8) == 8;
                         this.SetEngineVariableValue("AnonymousAuth", httpsIsRequired ? "false" : "true");
                         this.SetEngineVariableValue("BasicAuth", httpsIsRequired ? "true" : "false");
                         this.SetEngineVariableValue("UseHttps", httpsIsRequired ? "true" : "false");
