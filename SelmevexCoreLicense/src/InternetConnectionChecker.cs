@@ -52,7 +52,7 @@ namespace Selmevex.Core.License
                 }
             });
         }
-        void AttemptToFetchPage(string uri, string validateresponsecontent)
+        void AttemptToFetchPage(string uri, string validateResponseContent)
         {
             ExceptionSafeWrapper(() =>
             {
@@ -68,9 +68,9 @@ namespace Selmevex.Core.License
                 Results.Add("Connection was successful");
                 // Content is only validated when expected text is given; it is a plain substring
                 // match.
-                if (!string.IsNullOrEmpty(validateresponsecontent))
+                if (!string.IsNullOrEmpty(validateResponseContent))
                 {
-                    string lValidationResults = lResponseContent.Contains(validateresponsecontent) ? LicenseMsg.WebRequestResponseValidated : "Response validation failed";
+                    string lValidationResults = lResponseContent.Contains(validateResponseContent) ? LicenseMsg.WebRequestResponseValidated : "Response validation failed";
                     Results.Add(lValidationResults);
                 }
             });
